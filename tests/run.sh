@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Builds everything and runs every test under Mono; the last line is "N passed, N failed".
+set -u
+cd "$(dirname "$0")/.."
+dotnet build Dornerel.sln -nologo -v q || exit 1
+export MONO_IOMAP=all
+out=$(mktemp)
+xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
+  tests/bin/Debug/net48/Dornerel.Tests.dll -noshadow 2>&1 | tee "$out"
+rc=${PIPESTATUS[0]}
+sum=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' "$out" | tail -1)
+rm -f "$out"
+set -- $(echo "$sum" | tr -dc '0-9 ')
+[ $# -eq 4 ] || { echo "0 passed, 1 failed"; exit 1; }
+echo "$(( $1 - $2 - $3 - $4 )) passed, $(( $2 + $3 )) failed"
+exit $rc
