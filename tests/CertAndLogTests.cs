@@ -15,19 +15,14 @@ namespace Dornerel.Tests
     [Collection("ucClient")]
     public class CertTests
     {
-        private static readonly string m_strCertDir = TestEnv.NewTempDir();
-
-        static CertTests()
-        {
-            Environment.SetEnvironmentVariable("MELRATIX_CERT_DIR", m_strCertDir);
-        }
+        private static readonly ucClient m_Client = new ucClient();
 
         [Fact]
         public void GetCertStatus_ValidCertificate_GivesItsDates()
         {
-            TestEnv.IssueCert("C100000001", "20250101", "20991231", m_strCertDir);
+            TestEnv.IssueCert("T100000001", "20250101", "20991231");
             string strStart, strEnd, strMsg;
-            string strCode = new ucClient().GetCertStatus("c100000001", out strStart, out strEnd, out strMsg);
+            string strCode = m_Client.GetCertStatus("t100000001", out strStart, out strEnd, out strMsg);
 
             Assert.Equal("000", strCode);
             Assert.Equal("成功", strMsg);
@@ -38,9 +33,9 @@ namespace Dornerel.Tests
         [Fact]
         public void GetSignature_VerifiesWithTheCertificate()
         {
-            string strFile = TestEnv.IssueCert("C100000002", "20250101", "20991231", m_strCertDir);
+            string strFile = TestEnv.IssueCert("T100000002", "20250101", "20991231");
             string strSignature, strCertNo, strMsg;
-            string strCode = new ucClient().GetSignature("C100000002", "9801,1234567,TXFA6,B,1,+,20000", out strSignature, out strCertNo, out strMsg);
+            string strCode = m_Client.GetSignature("T100000002", "9801,1234567,TXFA6,B,1,+,20000", out strSignature, out strCertNo, out strMsg);
 
             Assert.Equal("120", strCode);
             X509Certificate2 cert = new X509Certificate2(strFile, "");
@@ -52,26 +47,26 @@ namespace Dornerel.Tests
         [Fact]
         public void NoCertificate_Gives999With5010AndSignatureFails()
         {
-            ucClient client = new ucClient();
+            ucClient client = m_Client;
             string strStart, strEnd, strMsg, strSignature, strCertNo;
 
-            Assert.Equal("999", client.GetCertStatus("C199999999", out strStart, out strEnd, out strMsg));
+            Assert.Equal("999", client.GetCertStatus("T199999999", out strStart, out strEnd, out strMsg));
             Assert.Equal(client.GetCertErrorMsg(5010), strMsg);
             Assert.Equal("[5010] 找不到符合憑證", strMsg);
-            Assert.Equal("220", client.GetSignature("C199999999", "x", out strSignature, out strCertNo, out strMsg));
+            Assert.Equal("220", client.GetSignature("T199999999", "x", out strSignature, out strCertNo, out strMsg));
             Assert.Equal("", strSignature);
         }
 
         [Fact]
         public void ExpiredCertificate_StatusGivesPastDatesAndSigningFails()
         {
-            TestEnv.IssueCert("C100000003", "20200101", "20210101", m_strCertDir);
-            ucClient client = new ucClient();
+            TestEnv.IssueCert("T100000003", "20200101", "20210101");
+            ucClient client = m_Client;
             string strStart, strEnd, strMsg, strSignature, strCertNo;
 
-            Assert.Equal("000", client.GetCertStatus("C100000003", out strStart, out strEnd, out strMsg));
+            Assert.Equal("000", client.GetCertStatus("T100000003", out strStart, out strEnd, out strMsg));
             Assert.Equal("2021/01/01 00:00:00", strEnd);
-            Assert.Equal("220", client.GetSignature("C100000003", "x", out strSignature, out strCertNo, out strMsg));
+            Assert.Equal("220", client.GetSignature("T100000003", "x", out strSignature, out strCertNo, out strMsg));
         }
     }
 

@@ -11,6 +11,14 @@ namespace Dornerel.Tests
     /// </summary>
     public static class TestEnv
     {
+        /// <summary>The certificate stand-in's folder for this run.</summary>
+        public static readonly string CertDir = NewTempDir();
+
+        static TestEnv()
+        {
+            Environment.SetEnvironmentVariable("MELRATIX_CERT_DIR", CertDir);
+        }
+
         public static string RepoRoot
         {
             get
@@ -29,13 +37,16 @@ namespace Dornerel.Tests
         }
 
         /// <summary>Runs the certificate stand-in's script: a certificate for strId into strDir.</summary>
-        public static string IssueCert(string strId, string strFrom, string strTo, string strDir)
+        public static string IssueCert(string strId, string strFrom, string strTo)
         {
+            string strDir = CertDir;
             ProcessStartInfo psi = new ProcessStartInfo("bash", string.Format("\"{0}\" {1} {2} {3} \"{4}\"",
                 Path.Combine(RepoRoot, "stubs", "MelratixCAPIATLLib", "issue-cert.sh"), strId, strFrom, strTo, strDir));
             psi.UseShellExecute = false;
+            psi.RedirectStandardOutput = true;
             using (Process p = Process.Start(psi))
             {
+                p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 if (p.ExitCode != 0) throw new Exception("issue-cert.sh failed");
             }

@@ -136,7 +136,7 @@ namespace Dornerel.Tests
             string strErr = "";
             string strResult = new AjaxQueryHelper().getXMLSyncResponse("http://127.0.0.1:" + nPort + "/q",
                 new[] { "X-Svc|API", "Content-Type|text/xml" }, "<q>查詢</q>", ref strErr);
-            server.Wait(5000);
+            Assert.True(server.Wait(5000));
             listener.Stop();
 
             Assert.Equal("", strErr);

@@ -4,6 +4,12 @@ set -u
 cd "$(dirname "$0")/.."
 dotnet build Dornerel.sln -nologo -v q || exit 1
 export MONO_IOMAP=all
+# Stand-ins the tests talk to; stopped when this script ends.
+pids=()
+trap 'kill "${pids[@]}" 2>/dev/null' EXIT
+wait_port() { for _ in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.2; done; echo "port $1 did not open"; return 1; }
+mono stubs/BrokerServer/bin/Debug/net48/BrokerServer.exe & pids+=($!)
+wait_port 8080 || exit 1
 out=$(mktemp)
 xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
   tests/bin/Debug/net48/Dornerel.Tests.dll -noshadow 2>&1 | tee "$out"

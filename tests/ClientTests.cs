@@ -1,0 +1,165 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Dornerel.API.Future.Client;
+using Xunit;
+
+namespace Dornerel.Tests
+{
+    /// <summary>
+    /// A ucClient hosted as a program would: every event recorded as "SIDE CODE MSG", where SIDE
+    /// is F/FF (general), FE/FFE (error), FO/FFO (order), FB/FFB (bulletin).
+    /// </summary>
+    public class ClientProbe
+    {
+        public const string IP = "127.0.0.1";
+        public readonly ucClient Client = new ucClient();
+        private readonly List<string> m_lstEvents = new List<string>();
+
+        public ClientProbe()
+        {
+            Client.OnFGeneralReport += (c, m) => Add("F", c, m);
+            Client.OnFErrorReport += (c, m) => Add("FE", c, m);
+            Client.OnFOrderReport += (c, m) => Add("FO", c, m);
+            Client.OnFBulletinReport += (c, m) => Add("FB", c, m);
+            Client.OnFFGeneralReport += (c, m) => Add("FF", c, m);
+            Client.OnFFErrorReport += (c, m) => Add("FFE", c, m);
+            Client.OnFFOrderReport += (c, m) => Add("FFO", c, m);
+            Client.OnFFBulletinReport += (c, m) => Add("FFB", c, m);
+        }
+
+        private void Add(string strSide, string strCode, string strMsg)
+        {
+            lock (m_lstEvents) m_lstEvents.Add(strSide + " " + strCode + " " + strMsg);
+        }
+
+        public List<string> Events
+        {
+            get { lock (m_lstEvents) return m_lstEvents.ToList(); }
+        }
+
+        /// <summary>Codes of one side, in order.</summary>
+        public List<string> Codes(string strSide)
+        {
+            return Events.Select(e => e.Split(' ')).Where(e => e[0] == strSide).Select(e => e[1]).ToList();
+        }
+
+        public bool WaitEvent(string strSide, string strCode, int nMilliseconds = 20000)
+        {
+            return TestEnv.WaitFor(() => Codes(strSide).Contains(strCode), nMilliseconds);
+        }
+
+        /// <summary>Login by ID and wait until each market of the customer says 102.</summary>
+        public void LoginAndWait(string strID, string strPwd, params string[] strSides)
+        {
+            string strMsg;
+            Assert.Equal("101", Client.Login(strID, strPwd, IP, out strMsg));
+            foreach (string strSide in strSides) Assert.True(WaitEvent(strSide, "102"), string.Join("\n", Events));
+        }
+
+        public void Logout()
+        {
+            string strMsg;
+            Client.Logout(out strMsg);
+        }
+    }
+
+    [Collection("ucClient")]
+    public class LoginTests
+    {
+        [Fact]
+        public void Login_BothMarketsConnect()
+        {
+            ClientProbe probe = new ClientProbe();
+            probe.LoginAndWait("A100000001", "pw1", "F", "FF");
+            string strMsg;
+
+            Assert.Equal(new[] { "101", "110", "111", "114", "115", "116", "102" }, probe.Codes("F"));
+            Assert.Equal(new[] { "101", "110", "111", "114", "115", "116", "102" }, probe.Codes("FF"));
+            Assert.Equal("102", probe.Client.FCheckConnect(out strMsg));
+            Assert.Equal("102", probe.Client.FFCheckConnect(out strMsg));
+            Assert.Equal("203", probe.Client.Login("A100000001", "pw1", ClientProbe.IP, out strMsg));
+            Assert.True(probe.Client.FQueryMultiFlag());
+            Assert.False(probe.Client.FFQueryMultiFlag());
+
+            Assert.Equal("000", probe.Client.FQueryAccountInfo(out strMsg));
+            Assert.Equal("F,A100000001,王大明,9801,1000001,Y,NTD,Y", strMsg);
+            Assert.Equal("000", probe.Client.FFQueryAccountInfo(out strMsg));
+            Assert.Equal("FF,A100000001,王大明,9801,2000001,N,USD,Y,", strMsg);
+
+            Assert.Equal("103", probe.Client.Logout(out strMsg));
+            Assert.True(probe.WaitEvent("F", "118") && probe.WaitEvent("F", "113") && probe.WaitEvent("FF", "118"));
+            Assert.Equal("210", probe.Client.FCheckConnect(out strMsg));
+        }
+
+        [Fact]
+        public void Login_DomesticOnlyCustomer_NoForeignConnection()
+        {
+            ClientProbe probe = new ClientProbe();
+            probe.LoginAndWait("B100000002", "pw2", "F");
+            string strMsg;
+
+            Assert.Equal("102", probe.Client.FCheckConnect(out strMsg));
+            Assert.NotEqual("102", probe.Client.FFCheckConnect(out strMsg));
+            Assert.Equal(new[] { "101" }, probe.Codes("FF"));
+            probe.Logout();
+        }
+
+        [Fact]
+        public void Login_WrongPassword_Gives998()
+        {
+            ClientProbe probe = new ClientProbe();
+            string strMsg;
+            Assert.Equal("998", probe.Client.Login("A100000001", "wrong", ClientProbe.IP, out strMsg));
+            Assert.Equal("密碼錯誤", strMsg);
+        }
+
+        [Fact]
+        public void LoginAccount_ResolvesTheID()
+        {
+            ClientProbe probe = new ClientProbe();
+            string strMsg;
+            Assert.Equal("101", probe.Client.LoginAccount("9802", "1000002", "pw2", ClientProbe.IP, out strMsg));
+            Assert.True(probe.WaitEvent("F", "102"), string.Join("\n", probe.Events));
+
+            Assert.Equal(new[] { "101", "110", "111", "114", "115", "116", "102" }, probe.Codes("F"));
+            Assert.Equal("000", probe.Client.FQueryAccountInfo(out strMsg));
+            Assert.Equal("B100000002", strMsg.Split(',')[1]);
+            Assert.False(probe.Client.FQueryMultiFlag());
+            probe.Logout();
+        }
+
+        [Fact]
+        public void LoginSubAccount_ParentAndChild()
+        {
+            TestEnv.IssueCert("C100000003", "20250101", "20991231");
+            string strMsg;
+            ClientProbe parent = new ClientProbe(), child = new ClientProbe();
+
+            Assert.Equal("101", parent.Client.LoginSubAccount("C100000003", "", "pw3", ClientProbe.IP, out strMsg));
+            Assert.Equal("101", child.Client.LoginSubAccount("C100000003", "S01", "pw3", ClientProbe.IP, out strMsg));
+            Assert.True(parent.WaitEvent("FF", "102") && child.WaitEvent("FF", "102"), string.Join("\n", parent.Events.Concat(child.Events)));
+
+            Assert.Empty(parent.Codes("F"));
+            Assert.Equal("102", child.Client.FFCheckConnect(out strMsg));
+            Assert.True(child.Client.FFQueryMultiFlag());
+            Assert.Equal("000", parent.Client.FFQueryAccountInfo(out strMsg));
+            Assert.Equal("FF,C100000003,陳美玲,9803,2000003,Y,USD,Y,", strMsg);
+            Assert.Equal("000", child.Client.FFQueryAccountInfo(out strMsg));
+            Assert.Equal("FF,C100000003,陳美玲,9803,2000003,Y,USD,Y,S01", strMsg);
+            parent.Logout();
+            child.Logout();
+        }
+
+        [Fact]
+        public void LoginSubAccount_WrongPassword_ServerRefuses()
+        {
+            ClientProbe probe = new ClientProbe();
+            string strMsg;
+            Assert.Equal("101", probe.Client.LoginSubAccount("C100000003", "S02", "wrong", ClientProbe.IP, out strMsg));
+
+            Assert.True(probe.WaitEvent("FFE", "211"), string.Join("\n", probe.Events));
+            Assert.Contains("FFE 998 密碼錯誤", probe.Events);
+        }
+    }
+}
