@@ -49,6 +49,23 @@ namespace Dornerel.Tests
             return TestEnv.WaitFor(() => Codes(strSide).Contains(strCode), nMilliseconds);
         }
 
+        /// <summary>Waits for an event of the side whose message holds every part; returns that message.</summary>
+        public string WaitMessage(string strSide, params string[] strParts)
+        {
+            string strFound = null;
+            TestEnv.WaitFor(() => (strFound = Events.Select(e => e.Split(new[] { ' ' }, 3))
+                .Where(e => e[0] == strSide && strParts.All(p => e[2].Contains(p))).Select(e => e[2]).FirstOrDefault()) != null);
+            Assert.True(strFound != null, strSide + " " + string.Join(",", strParts) + " not seen in:\n" + string.Join("\n", Events));
+            return strFound;
+        }
+
+        /// <summary>The value of a tag in a FIX-style message.</summary>
+        public static string Tag(string strMessage, int nTag)
+        {
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(strMessage, @"\|" + nTag + "=([^|]*)");
+            return m.Success ? m.Groups[1].Value : null;
+        }
+
         /// <summary>Login by ID and wait until each market of the customer says 102.</summary>
         public void LoginAndWait(string strID, string strPwd, params string[] strSides)
         {

@@ -12,7 +12,7 @@ namespace Dornerel.Tests
     public static class TestEnv
     {
         /// <summary>The certificate stand-in's folder for this run.</summary>
-        public static readonly string CertDir = NewTempDir();
+        public static readonly string CertDir = Environment.GetEnvironmentVariable("MELRATIX_CERT_DIR") ?? NewTempDir();
 
         static TestEnv()
         {

@@ -4,9 +4,11 @@ set -u
 cd "$(dirname "$0")/.."
 dotnet build Dornerel.sln -nologo -v q || exit 1
 export MONO_IOMAP=all
+# The certificate stand-in's folder, shared by the tests and the broker stand-in
+export MELRATIX_CERT_DIR=$(mktemp -d)
 # Stand-ins the tests talk to; stopped when this script ends.
 pids=()
-trap 'kill "${pids[@]}" 2>/dev/null' EXIT
+trap 'kill "${pids[@]}" 2>/dev/null; rm -rf "$MELRATIX_CERT_DIR"' EXIT
 wait_port() { for _ in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.2; done; echo "port $1 did not open"; return 1; }
 mono stubs/BrokerServer/bin/Debug/net48/BrokerServer.exe & pids+=($!)
 wait_port 8080 || exit 1

@@ -297,6 +297,8 @@ namespace Dornerel.API.Future.Client
                 }
                 else
                 {
+                    isCertValid = IsCertValid(IDNO);
+                    QSingEnhance();
                     if (_isFOpen) BKW_FOrder.RunWorkerAsync();
                     if (_isFFOpen) BKW_FFOrder.RunWorkerAsync();
                     strRtnCode = "101";
@@ -363,6 +365,8 @@ namespace Dornerel.API.Future.Client
                 return strRtnCode;
             }
 
+            isCertValid = IsCertValid(IDNO);
+            QSingEnhance();
             if (_isFOpen) BKW_FOrder.RunWorkerAsync();
             if (_isFFOpen) BKW_FFOrder.RunWorkerAsync();
             strRtnCode = "101";
@@ -690,6 +694,19 @@ namespace Dornerel.API.Future.Client
             }
 
             return strRtnCode;
+        }
+
+        /// <summary>
+        /// 憑證是否在有效期間內(同母子帳登入的憑證認證)
+        /// </summary>
+        /// <param name="strIDNO"></param>
+        /// <returns></returns>
+        private bool IsCertValid(string strIDNO)
+        {
+            DateTime dtNow = DateTime.Today;//今日時間
+            string dtstart = ""; string dtend = ""; string cacheResult = "";
+            GetCertStatus(strIDNO, out dtstart, out dtend, out cacheResult);
+            return cacheResult.Equals("成功") && DateTime.Compare(dtNow, DateTime.Parse(dtstart).Date) >= 0 && DateTime.Compare(DateTime.Parse(dtend).Date, dtNow) >= 0;
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 namespace BrokerServer
 {
-    public class Broker
+    public partial class Broker
     {
         public const int ServiceCenterPort = 8080;   // fixed by ucClient's service URL
 

@@ -51,6 +51,7 @@ namespace BrokerServer
                 { "SYS_Login2", Login2 },
                 { "SYS_QAccountInfo", QAccountInfo },
                 { "SYS_QSignEnhance", QSignEnhance },
+                { "SYS_QBulletin", QBulletin },
             };
         }
 
@@ -195,5 +196,11 @@ namespace BrokerServer
         }
 
         #endregion
+
+        /// <summary>(market, date yyyyMMdd) → date,time,title,text of that day's bulletins.</summary>
+        private Result QBulletin(string[] p)
+        {
+            return Result.Of(Data.Bulletins.Where(b => b.Market == P(p, 0) && b.Date == P(p, 1)).Select(b => String.Join(",", b.Date, b.Time, b.Title, b.Text)));
+        }
     }
 }
