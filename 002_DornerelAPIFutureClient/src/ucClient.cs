@@ -5426,7 +5426,7 @@ namespace Dornerel.API.Future.Client
                 #region H3 Codes
                 if (CheckFFAccount(strBhno, strCseq))
                 {
-                    string[] args = new string[] { strBhno, strCseq};//FF_QHFFTRH
+                    string[] args = new string[] { strBhno, strCseq, strSDate, strEDate };//FF_QHFFTRH
                     string result1 = BillCenterHelper.GetBillData(strServiceUrl, "API", "FF_QHFFTRH", args);
                     strRtnCode = ParseXML(result1, out strReturn);
                 }

@@ -7,7 +7,7 @@ using Dornerel.SDK.Utility;
 
 namespace BrokerServer
 {
-    public class BrokerData
+    public partial class BrokerData
     {
         public Dictionary<string, int> OrderPorts { get; set; }
         public Dictionary<string, int> ReportPorts { get; set; }

@@ -53,6 +53,7 @@ namespace BrokerServer
                 { "SYS_QSignEnhance", QSignEnhance },
                 { "SYS_QBulletin", QBulletin },
             };
+            AddQueries();
         }
 
         private BrokerData Data { get { return m_Broker.Data; } }
