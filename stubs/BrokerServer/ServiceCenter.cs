@@ -11,6 +11,8 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 using Dornerel.SDK.Utility;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace BrokerServer
 {
@@ -80,8 +82,9 @@ namespace BrokerServer
             {
                 string strBody;
                 using (StreamReader reader = new StreamReader(ctx.Request.InputStream, Encoding.UTF8)) strBody = reader.ReadToEnd();
-                strAnswer = HandleXml(strBody);
-                ctx.Response.ContentType = "text/xml; charset=utf-8";
+                bool isJson = (ctx.Request.ContentType ?? "").StartsWith("application/json");
+                strAnswer = isJson ? HandleJson(strBody) : HandleXml(strBody);
+                ctx.Response.ContentType = (isJson ? "application/json" : "text/xml") + "; charset=utf-8";
             }
             catch (Exception ex)
             {
@@ -119,6 +122,29 @@ namespace BrokerServer
             foreach (string strRow in result.Rows) sb.Append("<l>" + SecurityElement.Escape(strRow) + "</l>");
             sb.Append("</datalist></r>");
             return sb.ToString();
+        }
+
+        /// <summary>
+        /// JSONServiceCenterHelper's Request shape; each item of datalist.l is a parameter, or, for
+        /// an object, its values in order. The answer's rows are arrays of their CSV fields.
+        /// </summary>
+        private string HandleJson(string strBody)
+        {
+            JToken r = JObject.Parse(strBody)["r"];
+            Func<string, string> field = name => (string)r[name] ?? "";
+            JToken l = r["datalist"] == null ? null : r["datalist"]["l"];
+            string[] strParams = l == null || l.Type != JTokenType.Array ? new string[0]
+                : l.SelectMany(item => item is JValue ? new[] { item } : item.Values<JToken>()).Select(v => (string)v ?? "").ToArray();
+
+            Result result = Call(field("svcType"), field("svcToken"), field("reqdate"), field("reqtime"), field("tcode"), strParams);
+
+            JObject answer = new JObject
+            {
+                { "svcType", field("svcType") }, { "svcToken", field("svcToken") }, { "respcode", result.Code }, { "respmsg", result.Msg },
+                { "respdate", DateTime.Now.ToString("yyyyMMdd") }, { "resptime", DateTime.Now.ToString("HHmmss") },
+                { "datalist", new JObject { { "l", new JArray(result.Rows.Select(row => new JArray(row.Split(',')))) } } }
+            };
+            return new JObject { { "r", answer } }.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         public Result Call(string strType, string strToken, string strDate, string strTime, string strTcode, string[] strParams)
