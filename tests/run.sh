@@ -11,6 +11,7 @@ pids=()
 trap 'kill "${pids[@]}" 2>/dev/null; rm -rf "$MELRATIX_CERT_DIR" "$SFTP_ROOT" "$ftp_root" "$sshd_dir"' EXIT
 wait_port() { for _ in $(seq 100); do (exec 3<>/dev/tcp/127.0.0.1/$1) 2>/dev/null && return 0; sleep 0.2; done; echo "port $1 did not open"; return 1; }
 mono stubs/BrokerServer/bin/Debug/net48/BrokerServer.exe & pids+=($!)
+mono stubs/LdapServer/bin/Debug/net48/LdapServer.exe > /dev/null & pids+=($!)
 # FTP (pyftpdlib) and SFTP (sshd) servers with a user made for the tests
 export FTP_PORT=2121 SFTP_PORT=2222 SFTP_ROOT=$(mktemp -d)
 ftp_root=$(mktemp -d) sshd_dir=$(mktemp -d)
@@ -23,7 +24,7 @@ ssh-keygen -q -t ed25519 -N "" -f "$sshd_dir/hostkey"
 printf 'Port %s\nListenAddress 127.0.0.1\nHostKey %s/hostkey\nPidFile %s/sshd.pid\nPasswordAuthentication yes\nUsePAM yes\nStrictModes no\nAllowUsers dornerel\nSubsystem sftp internal-sftp\n' \
   $SFTP_PORT "$sshd_dir" "$sshd_dir" > "$sshd_dir/sshd_config"
 /usr/sbin/sshd -D -e -f "$sshd_dir/sshd_config" 2>/dev/null & pids+=($!)
-for port in 8080 $FTP_PORT $SFTP_PORT; do wait_port $port || exit 1; done
+for port in 8080 389 $FTP_PORT $SFTP_PORT; do wait_port $port || exit 1; done
 out=$(mktemp)
 xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
   tests/bin/Debug/net48/Dornerel.Tests.dll -noshadow 2>&1 | tee "$out"

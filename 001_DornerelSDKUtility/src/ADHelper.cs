@@ -79,6 +79,9 @@ namespace Dornerel.SDK.Utility
                 {
                     if (IsUserValid(UserName,PassWord))
                     {
+                        _AccountName = Convert.ToString(cUserSearcher.Properties["displayName"].Value);
+                        _AccountDEPART = Convert.ToString(cUserSearcher.Properties["department"].Value);
+                        _AccountCOMPU = Convert.ToString(cUserSearcher.Properties["company"].Value);
                         return LoginResult.LOGIN_OK;
                     }
                     else
@@ -101,9 +104,9 @@ namespace Dornerel.SDK.Utility
             }
         }
         /// <summary>
-        /// Opening a DirectoryEntry does not contact the server. Reading NativeObject forces the
-        /// bind, so any bind failure returns false, whatever its cause. The entry is closed on both
-        /// paths.
+        /// Opening a DirectoryEntry does not contact the server. RefreshCache forces the bind (Mono's
+        /// DirectoryEntry does not implement NativeObject), so any bind failure returns false,
+        /// whatever its cause. The entry is closed on both paths.
         /// </summary>
         private static bool IsUserValid(string UserName,string PassWord)
         {
@@ -111,7 +114,7 @@ namespace Dornerel.SDK.Utility
 
             try
             {
-                Object nativeObject = entry.NativeObject;
+                entry.RefreshCache();
                 return true;
             }
 
