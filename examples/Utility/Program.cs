@@ -12,7 +12,7 @@ namespace Utility
         static void Main(string[] args)
         {
             string strServiceUrl = args.Length > 0 ? args[0] : "http://127.0.0.1:8080/QueryService.aspx";
-            string strSqlConn = args.Length > 1 ? args[1] : "Data Source=127.0.0.1,14330;Initial Catalog=APPUSERS;User ID=sa;Password=dornerel";
+            string strSqlConn = args.Length > 1 ? args[1] : "Data Source=127.0.0.1,14330;Initial Catalog=APPUSERS;User ID=sa;Password=Dornerel-Sa1";
             string strErr = "";
 
             Console.WriteLine("TXO 9.98 up 3 ticks: {0}", TickHelper.GetSymbolPrice("1", 9.98m, TickHelper.Side.Increase, 3));
