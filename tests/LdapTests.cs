@@ -10,6 +10,14 @@ namespace Dornerel.Tests
     [Collection("ADHelper")]
     public class LdapTests
     {
+        public LdapTests()
+        {
+            // Mono's LDAP client closes a dropped connection in its finalizer; let earlier logins'
+            // connections go before this test's login starts.
+            System.GC.Collect();
+            System.GC.WaitForPendingFinalizers();
+        }
+
         [Fact]
         public void Login_KnownUser_OkAndAccountProperties()
         {

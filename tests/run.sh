@@ -34,7 +34,11 @@ printf 'Port %s\nListenAddress 127.0.0.1\nHostKey %s/hostkey\nPidFile %s/sshd.pi
 /usr/sbin/sshd -D -e -f "$sshd_dir/sshd_config" 2>/dev/null & pids+=($!)
 for port in 8080 389 14330 $FTP_PORT $SFTP_PORT; do wait_port $port || exit 1; done
 out=$(mktemp)
-xvfb-run -a mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
+# A display for ucClient (a UserControl): Xvfb on the first free display, used once its socket is up
+display=99; while [ -e /tmp/.X$display-lock ]; do display=$((display + 1)); done
+Xvfb :$display -screen 0 1024x768x24 -nolisten tcp > /dev/null 2>&1 & pids+=($!)
+for _ in $(seq 100); do [ -S /tmp/.X11-unix/X$display ] && break; sleep 0.1; done
+DISPLAY=:$display mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe \
   tests/bin/Debug/net48/Dornerel.Tests.dll -noshadow 2>&1 | tee "$out"
 rc=${PIPESTATUS[0]}
 sum=$(grep -o 'Total: [0-9]*, Errors: [0-9]*, Failed: [0-9]*, Skipped: [0-9]*' "$out" | tail -1)

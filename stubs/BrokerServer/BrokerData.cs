@@ -20,9 +20,10 @@ namespace BrokerServer
             return Customers.FirstOrDefault(c => String.Equals(c.ID, (strID ?? "").Trim(), StringComparison.OrdinalIgnoreCase));
         }
 
-        public Customer FindByAccount(string strMarket, string strBhno, string strCseq)
+        /// <summary>The customer holding the account (branch and account), in either market.</summary>
+        public Customer FindByAccount(string strBhno, string strCseq)
         {
-            return Customers.FirstOrDefault(c => c.Accounts.Any(a => a.Market == strMarket && a.Bhno == strBhno && a.Cseq == strCseq));
+            return Customers.FirstOrDefault(c => c.Accounts.Any(a => a.Bhno == strBhno && a.Cseq == strCseq));
         }
     }
 

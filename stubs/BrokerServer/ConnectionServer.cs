@@ -137,7 +137,7 @@ namespace BrokerServer
         {
             BrokerData data = m_Broker.Data;
             Customer c = Get(dic, 556) == "Y"
-                ? data.Customers.FirstOrDefault(x => x.Accounts.Any(a => a.Bhno == Get(dic, 557) && a.Cseq == Get(dic, 558)))
+                ? data.FindByAccount(Get(dic, 557), Get(dic, 558))
                 : data.FindByID(Get(dic, 553));
             string strReason = null;
             List<string> lstRows = null;

@@ -192,7 +192,7 @@ namespace BrokerServer
         /// <summary>("", branch, account, MD5 password, market, kind) → branch,ID,name,account.</summary>
         private Result Login2(string[] p)
         {
-            Customer c = Data.Customers.FirstOrDefault(x => x.Accounts.Any(a => a.Bhno == P(p, 1) && a.Cseq == P(p, 2)));
+            Customer c = Data.FindByAccount(P(p, 1), P(p, 2));
             if (c == null) return Result.Error("001", "查無此帳號");
             if (!c.CheckPassword(P(p, 3))) return Result.Error("003", "密碼錯誤");
             return Result.Of(new[] { P(p, 1) + "," + c.ID + "," + c.Name + "," + P(p, 2) });
