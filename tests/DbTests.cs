@@ -39,7 +39,9 @@ namespace Dornerel.Tests
                 "DROP PROCEDURE IF EXISTS sp_TestOrderSets",
                 "CREATE PROCEDURE sp_TestOrderSets(IN Commo VARCHAR(20)) BEGIN SELECT t.Id FROM TestOrder t WHERE t.Commo = Commo; SELECT COUNT(*) AS N FROM TestOrder; END",
                 "DROP PROCEDURE IF EXISTS sp_TestOrderAdd",
-                "CREATE PROCEDURE sp_TestOrderAdd(IN Id INT, IN Commo VARCHAR(20)) INSERT INTO TestOrder VALUES (Id, Commo, 1)");
+                "CREATE PROCEDURE sp_TestOrderAdd(IN Id INT, IN Commo VARCHAR(20)) INSERT INTO TestOrder VALUES (Id, Commo, 1)",
+                "DROP PROCEDURE IF EXISTS sp_TestOrderAddTotal",
+                "CREATE PROCEDURE sp_TestOrderAddTotal(IN Id INT, IN Commo VARCHAR(20), OUT Total VARCHAR(250)) BEGIN INSERT INTO TestOrder VALUES (Id, Commo, 1); SELECT CAST(COUNT(*) AS CHAR) INTO Total FROM TestOrder; END");
         }
 
         private static int Count(string strWhere)
@@ -116,6 +118,26 @@ namespace Dornerel.Tests
 
             Assert.Null(DBHelper.ExecProcData("test", "sp_TestOrderOfCommo", AppUsers, new[] { "Commo", "Extra" }, new[] { "EXF" }, ref strErr));
             Assert.Contains("different amount", strErr);
+        }
+
+        [Fact]
+        public void RefusedStatements_RunNothing()
+        {
+            Exec(AppUsers, "INSERT INTO TestOrder VALUES (501, 'KXF', 1), (502, 'KXF', 1), (503, 'KXF', 1), (504, 'KXF', 1)");
+            string strErr = "";
+            XmlDocument desc = new XmlDocument();
+            desc.LoadXml("<desc>刪除委託</desc>");
+            Assert.Equal(-1, DBHelper.UpdateData("test", "DELETE FROM TestOrder WHERE Id = 501", AppUsers, ref strErr));
+            Assert.Equal("Fail: Update Statement does not start with UPDATE!", strErr);
+            Assert.Equal(-1, DBHelper.UpdateData("test", "DELETE FROM TestOrder WHERE Id = 502", AppUsers, "SYS", "SUB", ref strErr));
+            Assert.Equal(-1, DBHelper.UpdateData("test", "DELETE FROM TestOrder WHERE Id = 503", AppUsers, 77, desc, ref strErr));
+            Assert.Equal(-1, DBHelper.UpdateData("test", "DELETE FROM TestOrder WHERE Id = 504", AppUsers, "SYS", "SUB", 77, desc, ref strErr));
+            Assert.Equal(4, Count("Commo = 'KXF'"));
+
+            strErr = "";
+            Assert.Equal("", DBHelper.ExecProcOutPutData("test", "sp_TestOrderAddTotal", AppUsers, new[] { "Id", "Commo", "Extra" }, new[] { "505", "KXF" }, "Total", ref strErr));
+            Assert.Contains("different amount", strErr);
+            Assert.Equal(0, Count("Id = 505"));
         }
 
         [Fact]

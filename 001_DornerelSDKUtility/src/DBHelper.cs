@@ -777,6 +777,7 @@ namespace Dornerel.SDK.Utility
             {
                 sErrorMessage = "Fail: Update Statement does not start with UPDATE!";
                 DBLogger.Error(sErrorMessage);
+                return RetInt;
             }
 
             SqlConnection objConn = new SqlConnection(SqlConn);
@@ -835,6 +836,7 @@ namespace Dornerel.SDK.Utility
             {
                 sErrorMessage = "Fail: Update Statement does not start with UPDATE!";
                 DBLogger.Error(sErrorMessage);
+                return RetInt;
             }
 
             SqlConnection objConn = new SqlConnection(SqlConn);
@@ -892,6 +894,7 @@ namespace Dornerel.SDK.Utility
             {
                 sErrorMessage = "Fail: Update Statement does not start with UPDATE!";
                 DBLogger.Error(sErrorMessage);
+                return RetInt;
             }
 
             SqlConnection objConn = new SqlConnection(SqlConn);
@@ -948,6 +951,7 @@ namespace Dornerel.SDK.Utility
             {
                 sErrorMessage = "Fail: Update Statement does not start with UPDATE!";
                 DBLogger.Error(sErrorMessage);
+                return RetInt;
             }
 
             SqlConnection objConn = new SqlConnection(SqlConn);
@@ -1878,6 +1882,7 @@ namespace Dornerel.SDK.Utility
             if (ParamsName.Length != ParamsValue.Length)
             {
                 sErrorMessage = "Stored Procedure Error: Parameter Name and Parameter Value have different amount!!";
+                return RetString;
             }
 
             try
