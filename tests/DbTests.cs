@@ -80,6 +80,9 @@ namespace Dornerel.Tests
             Assert.Equal(4, Convert.ToInt32(dt.Rows[0]["Qty"]));
             dt = DBHelper.QueryData("test", new ArrayList { "UPDATE TestOrder SET Qty = 7 WHERE Id = 201", "SELECT Qty FROM TestOrder WHERE Id = 201" }, AppUsers, ref strErr);
             Assert.Equal(7, Convert.ToInt32(dt.Rows[0][0]));
+            // statements without a row count (DDL) before the query
+            dt = DBHelper.QueryData("test", new ArrayList { "DROP TABLE IF EXISTS TestIds", "CREATE TABLE TestIds (Id INT)", "INSERT INTO TestIds VALUES (8)", "SELECT Id FROM TestIds" }, AppUsers, ref strErr);
+            Assert.Equal(8, Convert.ToInt32(dt.Rows[0][0]));
             Assert.Equal(1, DBHelper.QueryData("test", "SELECT Id FROM TestOrder WHERE Id = 201", AppUsers, "SYS", "SUB", ref strErr).Rows.Count);
             Assert.Equal("", strErr);
 
@@ -95,6 +98,9 @@ namespace Dornerel.Tests
             DBHelper.Transaction("test", new ArrayList { "INSERT INTO TestOrder VALUES (301, 'GTF', 1)", "UPDATE TestOrder SET Qty = 2 WHERE Id = 301" }, AppUsers, ref strErr);
             Assert.Equal("", strErr);
             Assert.Equal(1, Count("Id = 301 AND Qty = 2"));
+            DBHelper.Transaction("test", new ArrayList { "CREATE TABLE IF NOT EXISTS TestIds (Id INT)", "UPDATE TestOrder SET Qty = 3 WHERE Id = 301" }, AppUsers, ref strErr);
+            Assert.Equal("", strErr);
+            Assert.Equal(1, Count("Id = 301 AND Qty = 3"));
 
             DBHelper.Transaction("test", new ArrayList { "INSERT INTO TestOrder VALUES (302, 'GTF', 1)", "INSERT INTO TestOrder VALUES (301, 'DUP', 1)" }, AppUsers, ref strErr);
             Assert.NotEqual("", strErr);
@@ -153,6 +159,13 @@ namespace Dornerel.Tests
             Assert.Single(dt.Rows.Cast<DataRow>());
             Assert.Equal(77, Convert.ToInt32(dt.Rows[0]["FucntionId"]));
             Assert.Equal("<desc>查詢委託</desc>", dt.Rows[0]["BehaviourDesc"]);
+
+            // no description: the row is logged with an empty one
+            DBHelper.InsertData(strUser, "INSERT INTO TestOrder VALUES (601, 'NXF', 1)", AppUsers, 78, null, ref strErr);
+            dt = DBHelper.QueryData("test", "SELECT BehaviourDesc FROM UserBehaviourLog WHERE UserId = @U AND FucntionId = 78", m_strLog,
+                new[] { new SqlParameter("@U", strUser) }, ref strErr);
+            Assert.Equal("", dt.Rows[0]["BehaviourDesc"]);
+            Assert.Equal(1, Count("Id = 601"));
         }
 
         [Fact]

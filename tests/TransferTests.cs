@@ -34,6 +34,16 @@ namespace Dornerel.Tests
             byte[] byBinary = new byte[5000];
             new Random(7).NextBytes(byBinary);
             RoundTrip("bin-" + Guid.NewGuid() + ".dat", byBinary, "B");
+
+            // a file another program holds open for writing uploads; once it is gone, the remote copy stays
+            string strName = "held-" + Guid.NewGuid() + ".txt", strLocal = Path.Combine(TestEnv.NewTempDir(), strName), strBack = TestEnv.NewTempDir() + "/";
+            File.WriteAllText(strLocal, "held");
+            using (File.Open(strLocal, FileMode.Open, FileAccess.Write, FileShare.Read))
+                Assert.True(FTPHelper.UploadFileToServer(m_strUrl, strLocal, "dornerel", "Ftp-Pass1", 1024, "B"));
+            File.Delete(strLocal);
+            Assert.False(FTPHelper.UploadFileToServer(m_strUrl, strLocal, "dornerel", "Ftp-Pass1", 1024, "B"));
+            Assert.True(FTPHelper.DownLoadFileFromServer(m_strUrl + strName, strBack, "dornerel", "Ftp-Pass1", 1024, "B"));
+            Assert.Equal("held", File.ReadAllText(strBack + strName));
         }
 
         [Fact]
@@ -87,6 +97,10 @@ namespace Dornerel.Tests
             strXml = BillCenterHelper.GetData(Url, "API", "F_QQRYSFINA", new[] { "9801", "1000001", "USD", "", "" });
             Assert.Contains("<respcode>000</respcode>", strXml);
             Assert.Contains("<l>9801,1000001,USD,50000,40000,10000,0</l>", strXml);
+
+            // reqtime is on the 24-hour clock
+            Assert.Contains("<reqtime>" + DateTime.Now.ToString("HH"), BillCenterHelper.GenReqStr("API", "SYS_QFMarketType", new string[0]));
+            Assert.Contains("<reqtime>" + DateTime.Now.ToString("HH"), BillCenterHelper.GenStr("API", "SYS_QFMarketType", new string[0]));
         }
 
         [Fact]
@@ -94,7 +108,7 @@ namespace Dornerel.Tests
         {
             string strRequest = BillCenterHelper.GenStr("API", "SYS_QFMarketType", new[] { "A100000001" });
             int nStart = strRequest.IndexOf("<tcode>") + 7;
-            strRequest = strRequest.Substring(0, nStart) + "0" + strRequest.Substring(nStart + 1);
+            strRequest = strRequest.Substring(0, nStart) + (strRequest[nStart] == '0' ? "1" : "0") + strRequest.Substring(nStart + 1);
             string strErr = "";
             string strAnswer = new WebQueryHelper().PostData(Url, strRequest, "UTF-8", ref strErr);
             Assert.Contains("<respcode>901</respcode>", strAnswer);
@@ -152,6 +166,14 @@ namespace Dornerel.Tests
             }, url => new WebQueryHelper().GetData(url, ref strErr));
             Assert.Equal("期貨行情", strResult);
             Assert.Equal("", strErr);
+
+            // no charset named: UTF-8
+            strResult = Serve(ctx =>
+            {
+                ctx.Response.ContentType = "text/plain";
+                return Encoding.UTF8.GetBytes("期貨行情");
+            }, url => new WebQueryHelper().GetData(url, ref strErr));
+            Assert.Equal("期貨行情", strResult);
         }
 
         [Fact]

@@ -71,10 +71,11 @@ namespace Dornerel.SDK.Utility
         /// </summary>
         public static LoginResult Login(string UserName, string PassWord)
         {
+            DirectoryEntry cUserSearcher = null;
             try
             {
 
-                DirectoryEntry cUserSearcher = GetUser(UserName);
+                cUserSearcher = GetUser(UserName);
                 if (cUserSearcher != null)
                 {
                     if (IsUserValid(UserName,PassWord))
@@ -91,7 +92,7 @@ namespace Dornerel.SDK.Utility
                         bool cIsLocked = (bool)cUserSearcher.InvokeGet("IsAccountLocked");
                         if (cIsLocked) { return LoginResult.LOGIN_USER_ACCOUNT_INACTIVE; }
                         else
-                        { return LoginResult.LOGIN_USER_DOESNT_EXIST; }
+                        { return LoginResult.LOGIN_USER_BAD_PASSWORD; }
 
                     }
                 }
@@ -102,6 +103,7 @@ namespace Dornerel.SDK.Utility
                 DornerelLogger.Logger.Error("Login 錯誤，錯誤原因:" + ex.ToString());
                 return LoginResult.LOGIN_OTHER_ERROR;
             }
+            finally { if (cUserSearcher != null) cUserSearcher.Dispose(); }
         }
         /// <summary>
         /// Opening a DirectoryEntry does not contact the server. RefreshCache forces the bind (Mono's
@@ -135,6 +137,8 @@ namespace Dornerel.SDK.Utility
             Searcher.SearchScope = SearchScope.Subtree;
 
             SearchResult result = Searcher.FindOne();
+            Searcher.Dispose();
+            _entry.Dispose();
             if (result != null)
             {
                 // The entry is reopened on the found path with the service credentials, so later

@@ -109,8 +109,14 @@ namespace Dornerel.SDK.Utility
 
                 return lResult;
             }
+            catch (WebException e) { if (e.Response != null) e.Response.Close(); throw e; }
             catch (Exception e) { throw e; }
-            finally { }
+            finally
+            {
+                if (writer != null) writer.Close();
+                if (reader != null) reader.Close();
+                if (response != null) response.Close();
+            }
         }
         /// <summary>
         /// Values are placed into the XML without escaping, so tType, tToken, SvcUser and the
@@ -123,7 +129,7 @@ namespace Dornerel.SDK.Utility
             // reqdate, reqtime and tcode all come from the single DateTime read above, so the hash
             // always matches the date and time fields sent.
             String ldate = lTime.ToString("yyyyMMdd");
-            String ltime = lTime.ToString("hhmmss");
+            String ltime = lTime.ToString("HHmmss");
 
             System.Text.StringBuilder tStr = new System.Text.StringBuilder();
 
@@ -202,14 +208,20 @@ namespace Dornerel.SDK.Utility
                 
                 return lResult;
             }
+            catch (WebException e) { if (e.Response != null) e.Response.Close(); throw e; }
             catch (Exception e) { throw e; }
-            finally { }
+            finally
+            {
+                if (writer != null) writer.Close();
+                if (reader != null) reader.Close();
+                if (response != null) response.Close();
+            }
         }
         public static string GenStr(String tType, String tToken, String[] param) { 
             DateTime lTime = DateTime.Now;
 
             String ldate = lTime.ToString("yyyyMMdd");
-            String ltime = lTime.ToString("hhmmss");
+            String ltime = lTime.ToString("HHmmss");
 
             System.Text.StringBuilder tStr = new System.Text.StringBuilder();
 

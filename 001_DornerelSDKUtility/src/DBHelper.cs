@@ -58,7 +58,7 @@ namespace Dornerel.SDK.Utility
                         objCmd.Transaction = myTransaction;      //--SQL Transaction
 
                         lNum = objCmd.ExecuteNonQuery();
-                        if (lNum >= 0)
+                        if (lNum >= -1) // -1: 不回傳筆數的指令(DDL、SET NOCOUNT ON)
                             DBLogger.Info("Successed!");
                         else if (lNum < 0)
                         {
@@ -362,7 +362,7 @@ namespace Dornerel.SDK.Utility
                         objCmd.CommandTimeout = 0;
 
                         lNum = objCmd.ExecuteNonQuery();
-                        if (lNum >= 0)
+                        if (lNum >= -1) // -1: 不回傳筆數的指令(DDL、SET NOCOUNT ON)
                             DBLogger.Info("Successed!");
                         else if (lNum < 0)
                         {
@@ -2031,7 +2031,7 @@ namespace Dornerel.SDK.Utility
             objCmd.Parameters.AddWithValue("@UserId", UserId ?? "");
             objCmd.Parameters.AddWithValue("@FunctionId", FunctionId);
             objCmd.Parameters.AddWithValue("@SqlCmd", SqlCmd ?? "");
-            objCmd.Parameters.AddWithValue("@BehaviourDesc", BehaviourDesc.InnerXml ?? "");
+            objCmd.Parameters.AddWithValue("@BehaviourDesc", BehaviourDesc == null ? "" : BehaviourDesc.InnerXml);
 
             try
             {
@@ -2108,7 +2108,8 @@ namespace Dornerel.SDK.Utility
         public static string GetSqlCmdStringWithParam(SqlCommand cmd)
         {
             string RetCommand = cmd.CommandText;
-            foreach (SqlParameter objParam in cmd.Parameters)
+            // 長的參數名稱先換，@HLDDate 不會換掉 @HLDDate2 的開頭
+            foreach (SqlParameter objParam in cmd.Parameters.Cast<SqlParameter>().OrderByDescending(p => p.ParameterName.Length))
             {
                 switch (objParam.DbType)
                 {

@@ -132,16 +132,15 @@ namespace Dornerel.SDK.Utility
                 }
 
                 request.Credentials = new NetworkCredential(UserId, Password);
-                // The local file is checked only after the request stream is open. If it is
-                // missing, no data is sent and false is returned.
-                ftpStream = request.GetRequestStream();
+                // The local file is checked before the request stream is open. If it is
+                // missing, nothing is sent, the remote file is left as it is and false is returned.
                 FileInfo uploadFile = new FileInfo(localFile);
                 if (uploadFile.Exists)
                 {
-                    // File.Open with only a mode asks for read-write access with no sharing. A
-                    // read-only file or one held elsewhere throws, and that exception is not
-                    // caught here.
-                    uploadStream = File.Open(localFile, FileMode.Open);
+                    ftpStream = request.GetRequestStream();
+                    // Read access only, sharing read and write, so a read-only file or one another
+                    // program holds open can be sent.
+                    uploadStream = File.Open(localFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
                     byte[] buffer = new byte[bufferSize];
                     while (true)
                     {

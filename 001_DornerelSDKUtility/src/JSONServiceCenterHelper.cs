@@ -110,8 +110,14 @@ namespace Dornerel.SDK.Utility
                 return JsonConvert.DeserializeObject<Response<T_Out>>(lResult);
 
             }
+            catch (WebException e) { if (e.Response != null) e.Response.Close(); throw e; }
             catch (Exception e) { throw e; }
-            finally { }
+            finally
+            {
+                if (writer != null) writer.Close();
+                if (reader != null) reader.Close();
+                if (response != null) response.Close();
+            }
         }
 
         /// <summary>
@@ -124,7 +130,7 @@ namespace Dornerel.SDK.Utility
             DateTime lTime = DateTime.Now;
 
             String ldate = lTime.ToString("yyyyMMdd");
-            String ltime = lTime.ToString("hhmmss");
+            String ltime = lTime.ToString("HHmmss");
 
             Request<T> lreq = new Request<T>();
 

@@ -565,6 +565,8 @@ namespace SqlServer
                     }
                     if (!isRpc)
                     {
+                        // As SQL Server: a row count only for INSERT, UPDATE, DELETE and MERGE, none for DDL or SET
+                        if (!Regex.IsMatch(cmd.CommandText, @"^\s*(INSERT|UPDATE|DELETE|MERGE)\b", RegexOptions.IgnoreCase)) nAffected = -1;
                         w.Done(0xFD, nAffected >= 0 ? 0x0010 : 0, 0, Math.Max(nAffected, 0));
                         return;
                     }
