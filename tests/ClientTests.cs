@@ -1,6 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
 using Dornerel.API.Future.Client;
 using Xunit;
 
@@ -87,9 +91,18 @@ namespace Dornerel.Tests
         [Fact]
         public void Login_BothMarketsConnect()
         {
+            log4net.Appender.MemoryAppender log = new log4net.Appender.MemoryAppender();
+            ((log4net.Repository.Hierarchy.Logger)Dornerel.SDK.Logging.DornerelLogger.Logger.Logger).AddAppender(log);
+            ((log4net.Repository.Hierarchy.Hierarchy)log4net.LogManager.GetRepository()).Configured = true;
             ClientProbe probe = new ClientProbe();
             probe.LoginAndWait("A100000001", "pw1", "F", "FF");
             string strMsg;
+
+            // the session key of the four login answers stays out of the log
+            ((log4net.Repository.Hierarchy.Logger)Dornerel.SDK.Logging.DornerelLogger.Logger.Logger).RemoveAppender(log);
+            string[] strAnswers = log.GetEvents().Select(e => e.RenderedMessage).Where(m => m.Contains("|35=A|20101=0|")).ToArray();
+            Assert.Equal(4, strAnswers.Length);
+            Assert.All(strAnswers, m => Assert.EndsWith("|20103=****", m));
 
             Assert.Equal(new[] { "101", "110", "111", "114", "115", "116", "102" }, probe.Codes("F"));
             Assert.Equal(new[] { "101", "110", "111", "114", "115", "116", "102" }, probe.Codes("FF"));
@@ -120,6 +133,53 @@ namespace Dornerel.Tests
             Assert.NotEqual("102", probe.Client.FFCheckConnect(out strMsg));
             Assert.Equal(new[] { "101" }, probe.Codes("FF"));
             probe.Logout();
+        }
+
+        [Fact]
+        public void OrderServerClosesAfterAHeader_ConnectionDownAndRetried()
+        {
+            // On 127.0.0.2: the service center passes requests to the stand-in's and names as the
+            // F order port a server that answers the login with a header alone and closes.
+            HttpListener center = new HttpListener();
+            center.Prefixes.Add("http://127.0.0.2:8080/");
+            center.Start();
+            TcpListener cut = new TcpListener(IPAddress.Parse("127.0.0.2"), 17201);
+            cut.Start();
+            Task.Run(() =>
+            {
+                while (center.IsListening)
+                {
+                    HttpListenerContext ctx = center.GetContext();
+                    byte[] byBody = new byte[ctx.Request.ContentLength64];
+                    ctx.Request.InputStream.Read(byBody, 0, byBody.Length);
+                    string strAnswer = Encoding.UTF8.GetString(new WebClient().UploadData("http://127.0.0.1:8080" + ctx.Request.RawUrl, byBody));
+                    byte[] byAnswer = Encoding.UTF8.GetBytes(strAnswer.Replace(",17101,", ",17201,"));
+                    ctx.Response.OutputStream.Write(byAnswer, 0, byAnswer.Length);
+                    ctx.Response.Close();
+                }
+            });
+            Task.Run(() =>
+            {
+                using (TcpClient tcp = cut.AcceptTcpClient())
+                {
+                    tcp.GetStream().Read(new byte[8192], 0, 8192);
+                    tcp.GetStream().Write(Encoding.ASCII.GetBytes("8=Melratix|9=00100"), 0, 18);
+                }
+            });
+            ClientProbe probe = new ClientProbe();
+            string strMsg;
+            try
+            {
+                Assert.Equal("101", probe.Client.Login("B100000002", "pw2", "127.0.0.2", out strMsg));
+                Assert.True(probe.WaitEvent("FE", "210"), string.Join("\n", probe.Events));
+                Assert.True(TestEnv.WaitFor(() => probe.Codes("F").Count(c => c == "110") == 2), string.Join("\n", probe.Events));
+            }
+            finally
+            {
+                probe.Logout();
+                center.Stop();
+                cut.Stop();
+            }
         }
 
         [Fact]
@@ -166,6 +226,12 @@ namespace Dornerel.Tests
             Assert.Equal("FF,C100000003,陳美玲,9803,2000003,Y,USD,Y,S01", strMsg);
             parent.Logout();
             child.Logout();
+
+            // an expired certificate, or none: refused
+            TestEnv.IssueCert("C100000009", "20200101", "20210101");
+            ucClient refused = new ucClient();
+            Assert.Equal("106", refused.LoginSubAccount("C100000009", "", "pw3", ClientProbe.IP, out strMsg));
+            Assert.Equal("999", refused.LoginSubAccount("C199999999", "S01", "pw3", ClientProbe.IP, out strMsg));
         }
 
         [Fact]

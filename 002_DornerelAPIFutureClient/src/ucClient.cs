@@ -429,12 +429,14 @@ namespace Dornerel.API.Future.Client
                     {
                         strRtnCode = "106";//未授權憑證
                         strMsg = "未授權憑證";
+                        return strRtnCode;
                     }
                 }
                 else
                 {
                     strRtnCode = "999";
                     strMsg = "取得憑證狀態失敗";
+                    return strRtnCode;
                 }
                 #endregion
 
@@ -1921,12 +1923,13 @@ namespace Dornerel.API.Future.Client
         }
 
         /// <summary>
-        /// 遮蔽登入電文中的密碼欄位
+        /// 遮蔽登入電文中的密碼欄位，及登入回應(35=A)中的加密金鑰(20103)
         /// </summary>
         /// <param name="message"></param>
         /// <returns></returns>
         private static string MaskLoginPassword(string message)
         {
+            if (message.Contains("|35=A|")) message = Regex.Replace(message, @"\|20103=[^|]*", "|20103=****");
             return Regex.Replace(message, @"\|554=[^|]*", "|554=****");
         }
 
@@ -2018,6 +2021,7 @@ namespace Dornerel.API.Future.Client
             if (strAccount != "000")
             {
                 BKW_FOrder.ReportProgress(8);// 未授權API
+                return;
             }
 
             String[] strCSEQS = strConfig.Split('\n');
@@ -2105,6 +2109,7 @@ namespace Dornerel.API.Future.Client
                             int bodylen = Int32.Parse(head.Substring(13, 5));//取得封包長度
                             while (myTcpClient_FOrder.Available < bodylen)
                             {
+                                if (myTcpClient_FOrder.Client.Poll(0, SelectMode.SelectRead) && myTcpClient_FOrder.Available == 0) throw new IOException("對方已關閉連線");//本文未收齊即斷線
                                 timeBeginPeriod(1);//當buffer小於約定長度時，暫停Thread 1 mini-second.
                                 System.Threading.Thread.Sleep(1);
                                 timeEndPeriod(1);
@@ -2117,7 +2122,7 @@ namespace Dornerel.API.Future.Client
                                 body = System.Text.Encoding.GetEncoding("Big5").GetString(byRead2, 0, bodylen);
                                 body = Decrypt(body, FOrder_Decryptor);
                                 if (body != "8=Melratix|9=00005|35=0")
-                                    Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國內期下單 Socket 收取: {0}", body));
+                                    Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國內期下單 Socket 收取: {0}", MaskLoginPassword(body)));
                                 //MELRATIX API TO CLIENT PROTOCOL
                                 #region A.3.1下單網路登入驗證結果
                                 if (body.Contains("|35=A"))
@@ -2535,6 +2540,7 @@ namespace Dornerel.API.Future.Client
                             int bodylen = Int32.Parse(strRecv.Substring(13, 5));
                             while (myTcpClient_FReceive.Available < bodylen)
                             {
+                                if (myTcpClient_FReceive.Client.Poll(0, SelectMode.SelectRead) && myTcpClient_FReceive.Available == 0) throw new IOException("對方已關閉連線");//本文未收齊即斷線
                                 timeBeginPeriod(1);//當buffer小於約定長度時，暫停Thread 1 mini-second.
                                 System.Threading.Thread.Sleep(1);
                                 timeEndPeriod(1);
@@ -2548,7 +2554,7 @@ namespace Dornerel.API.Future.Client
                                 strSend = Decrypt(strSend, FRecev_Decryptor);
 
                                 if (strSend != "8=Melratix|9=00005|35=0")
-                                    Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國內期回報 Socket 收取: {0}", strSend));
+                                    Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國內期回報 Socket 收取: {0}", MaskLoginPassword(strSend)));
                                 //MELRATIX API TO CLIENT PROTOCOL
                                 #region  A.3.1回報網路登入驗證結果
                                 Dictionary<uint, string> dicTemp = ParseFIX(strSend);
@@ -3108,6 +3114,7 @@ namespace Dornerel.API.Future.Client
                                     int bodylen = Int32.Parse(head.Substring(13, 5));//取得封包長度
                                     while (myTcpClient_FFOrder.Available < bodylen)
                                     {
+                                        if (myTcpClient_FFOrder.Client.Poll(0, SelectMode.SelectRead) && myTcpClient_FFOrder.Available == 0) throw new IOException("對方已關閉連線");//本文未收齊即斷線
                                         timeBeginPeriod(1);//當buffer小於約定長度時，暫停Thread 1 mini-second.
                                         System.Threading.Thread.Sleep(1);
                                         timeEndPeriod(1);
@@ -3120,7 +3127,7 @@ namespace Dornerel.API.Future.Client
                                         body = System.Text.Encoding.GetEncoding("Big5").GetString(byRead2, 0, bodylen);
                                         body = Decrypt(body, FFOrder_Decryptor);
                                         if (body != "8=Melratix|9=00005|35=0")
-                                            Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國外期下單 Socket 收取: {0}", body));
+                                            Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國外期下單 Socket 收取: {0}", MaskLoginPassword(body)));
                                         //MELRATIX API TO CLIENT PROTOCOL
                                         #region A.3.1下單網路登入驗證結果
                                         if (body.Contains("|35=A"))
@@ -3549,6 +3556,7 @@ namespace Dornerel.API.Future.Client
                             int bodylen = Int32.Parse(strRecv.Substring(13, 5));
                             while (myTcpClient_FFReceive.Available < bodylen)
                             {
+                                if (myTcpClient_FFReceive.Client.Poll(0, SelectMode.SelectRead) && myTcpClient_FFReceive.Available == 0) throw new IOException("對方已關閉連線");//本文未收齊即斷線
                                 timeBeginPeriod(1);//當buffer小於約定長度時，暫停Thread 1 mini-second.
                                 System.Threading.Thread.Sleep(1);
                                 timeEndPeriod(1);
@@ -3561,7 +3569,7 @@ namespace Dornerel.API.Future.Client
                                 strSend = System.Text.Encoding.GetEncoding("Big5").GetString(byRead2, 0, bodylen);
                                 strSend = Decrypt(strSend, FFRecev_Decryptor);
                                 if (strSend != "8=Melratix|9=00005|35=0")
-                                    Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國外期回報 Socket 收取: {0}", strSend));
+                                    Dornerel.SDK.Logging.DornerelLogger.Logger.Info(string.Format("國外期回報 Socket 收取: {0}", MaskLoginPassword(strSend)));
                                 //MELRATIX API TO CLIENT PROTOCOL
                                 #region  A.3.1回報網路登入驗證結果
                                 Dictionary<uint, string> dicTemp = ParseFIX(strSend);
