@@ -18,7 +18,7 @@ mariadb-install-db --user=root --datadir="$db_dir/data" > /dev/null 2>&1 || { ec
 mariadbd --user=root --datadir="$db_dir/data" --socket="$db_dir/sock" --port=33061 --bind-address=127.0.0.1 > /dev/null 2>&1 & pids+=($!)
 for _ in $(seq 100); do mariadb --socket="$db_dir/sock" -e "SELECT 1" > /dev/null 2>&1 && break; sleep 0.2; done
 mariadb --socket="$db_dir/sock" -e "CREATE USER 'tds'@'127.0.0.1' IDENTIFIED BY 'Tds-Pass1'; GRANT ALL ON *.* TO 'tds'@'127.0.0.1';" || exit 1
-mariadb --socket="$db_dir/sock" < 001_DornerelSDKUtility/sql/schema.sql || exit 1
+mariadb --socket="$db_dir/sock" < Dornerel.SDK.Utility/sql/schema.sql || exit 1
 mono stubs/SqlServer/bin/Debug/net48/SqlServer.exe 14330 "Server=127.0.0.1;Port=33061;User ID=tds;Password=Tds-Pass1" sa Dornerel-Sa1 > /dev/null & pids+=($!)
 # FTP (pyftpdlib) and SFTP (sshd) servers with a user made for the tests
 export FTP_PORT=2121 SFTP_PORT=2222 SFTP_ROOT=$(mktemp -d)
