@@ -182,31 +182,31 @@ namespace Dornerel.API.Future.Client
             thdFFRecvRecv.IsBackground = true;
             thdFFRecvRecv.Start();
         }
-        private enum Init_cyptorType
+        private enum Init_CryptorType
         {
             All, FOrder, FRecev, FFOrder, FFRecev
         }
-        private void Init_EncyptorDecryptor(ucClient.Init_cyptorType Type)
+        private void Init_EncryptorDecryptor(Init_CryptorType Type)
         {
             switch (Type)
             {
-                case ucClient.Init_cyptorType.FOrder:
+                case Init_CryptorType.FOrder:
                     FOrder_Encryptor = CreateEncryptor(DefaultKey);
                     FOrder_Decryptor = CreateDecryptor(DefaultKey);
                     break;
-                case ucClient.Init_cyptorType.FRecev:
+                case Init_CryptorType.FRecev:
                     FRecev_Encryptor = CreateEncryptor(DefaultKey);
                     FRecev_Decryptor = CreateDecryptor(DefaultKey);
                     break;
-                case ucClient.Init_cyptorType.FFOrder:
+                case Init_CryptorType.FFOrder:
                     FFOrder_Encryptor = CreateEncryptor(DefaultKey);
                     FFOrder_Decryptor = CreateDecryptor(DefaultKey);
                     break;
-                case ucClient.Init_cyptorType.FFRecev:
+                case Init_CryptorType.FFRecev:
                     FFRecev_Encryptor = CreateEncryptor(DefaultKey);
                     FFRecev_Decryptor = CreateDecryptor(DefaultKey);
                     break;
-                case ucClient.Init_cyptorType.All:
+                case Init_CryptorType.All:
                     FOrder_Encryptor = CreateEncryptor(DefaultKey);
                     FOrder_Decryptor = CreateDecryptor(DefaultKey);
                     FRecev_Encryptor = CreateEncryptor(DefaultKey);
@@ -298,7 +298,7 @@ namespace Dornerel.API.Future.Client
                 else
                 {
                     isCertValid = IsCertValid(IDNO);
-                    QSingEnhance();
+                    QSignEnhance();
                     if (_isFOpen) BKW_FOrder.RunWorkerAsync();
                     if (_isFFOpen) BKW_FFOrder.RunWorkerAsync();
                     strRtnCode = "101";
@@ -366,7 +366,7 @@ namespace Dornerel.API.Future.Client
             }
 
             isCertValid = IsCertValid(IDNO);
-            QSingEnhance();
+            QSignEnhance();
             if (_isFOpen) BKW_FOrder.RunWorkerAsync();
             if (_isFFOpen) BKW_FFOrder.RunWorkerAsync();
             strRtnCode = "101";
@@ -403,11 +403,11 @@ namespace Dornerel.API.Future.Client
                 PWD = FormsAuthentication.HashPasswordForStoringInConfigFile(strPwd, "MD5");
                 str_IP = strIP;
                 strServiceUrl = "http://" + str_IP + ":8080/QueryService.aspx";//查詢服務
-                string m_Message = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
-                Dornerel.SDK.Logging.DornerelLogger.Logger.Info("目前版本: " + m_Message);
+                string m_Version = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
+                Dornerel.SDK.Logging.DornerelLogger.Logger.Info("目前版本: " + m_Version);
                 #region 版本檢查
                 string result = "";
-                strRtnCode = QVersion("F", new Version(m_Message), out result);
+                strRtnCode = QVersion("F", new Version(m_Version), out result);
                 if (strRtnCode != "000")
                 {
                     strMsg = result;
@@ -2029,12 +2029,12 @@ namespace Dornerel.API.Future.Client
             {
                 intFOrder_Port = Int32.Parse(strCSEQ.Split(',')[2]);
                 intFReceive_Port = Int32.Parse(strCSEQ.Split(',')[3]);
-                _isFMulti = (strCSEQ.Split(',')[6] == "Y") ? true : false;
+                _isFMulti = strCSEQ.Split(',')[6] == "Y";
             }
             #endregion
 
         B_Start:
-            Init_EncyptorDecryptor(Init_cyptorType.FOrder);
+            Init_EncryptorDecryptor(Init_CryptorType.FOrder);
             isFOrderLogin = false;
             while (!isFOrderConnect)//連線未完成前  先停個2秒
             {
@@ -2462,13 +2462,13 @@ namespace Dornerel.API.Future.Client
             System.Threading.Thread.CurrentThread.Name = "BKW_FRcv";
             string strRecv = "";
             string strSend = "";
-            int legth = 18;
+            int length = 18;
 
             DateTime dtALVTime = DateTime.Now;
             DateTime dtTimer = DateTime.Now;
 
         B_Start:
-            Init_EncyptorDecryptor(Init_cyptorType.FRecev);
+            Init_EncryptorDecryptor(Init_CryptorType.FRecev);
             isFReceiveLogin = false;
             while (!isFReceiveConnect)//連線未完成前  先停個2秒
             {
@@ -2521,20 +2521,20 @@ namespace Dornerel.API.Future.Client
                 try
                 {
                     #region
-                    while (myTcpClient_FReceive.Available < legth && 0 < myTcpClient_FReceive.Available)
+                    while (myTcpClient_FReceive.Available < length && 0 < myTcpClient_FReceive.Available)
                     {
 
                         timeBeginPeriod(1);//當buffer小於約定長度時，暫停Thread 1 mini-second.
                         System.Threading.Thread.Sleep(1);
                         timeEndPeriod(1);
                     }
-                    if (!(myTcpClient_FReceive.Available < legth))
+                    if (!(myTcpClient_FReceive.Available < length))
                     {
                         strRecv = "";
-                        byte[] byRead = new byte[legth];
+                        byte[] byRead = new byte[length];
 
-                        myNetworkStream_FReceive.Read(byRead, 0, legth);
-                        strRecv = System.Text.Encoding.GetEncoding("Big5").GetString(byRead, 0, legth);
+                        myNetworkStream_FReceive.Read(byRead, 0, length);
+                        strRecv = System.Text.Encoding.GetEncoding("Big5").GetString(byRead, 0, length);
                         if (strRecv.Contains("Melratix"))
                         {
                             int bodylen = Int32.Parse(strRecv.Substring(13, 5));
@@ -3034,13 +3034,13 @@ namespace Dornerel.API.Future.Client
                         intFFReceive_Port = Int32.Parse(strCSEQ.Split(',')[3]);
                         if (strCSEQ.Split(',').Length > 6)
                         {
-                            _isFFMulti = (strCSEQ.Split(',')[6] == "Y") ? true : false;
+                            _isFFMulti = strCSEQ.Split(',')[6] == "Y";
                         }
                     }
                 #endregion
 
                 B_Start:
-                    Init_EncyptorDecryptor(Init_cyptorType.FFOrder);
+                    Init_EncryptorDecryptor(Init_CryptorType.FFOrder);
                     isFFOrderLogin = false;
                     while (!isFFOrderConnect)//連線未完成前  先停個2秒
                     {
@@ -3485,7 +3485,7 @@ namespace Dornerel.API.Future.Client
             DateTime dtTimer = DateTime.Now;
 
         B_Start:
-            Init_EncyptorDecryptor(Init_cyptorType.FFRecev);
+            Init_EncryptorDecryptor(Init_CryptorType.FFRecev);
             isFFReceiveLogin = false;
             while (!isFFReceiveConnect)//連線未完成前  先停個2秒
             {
@@ -4366,7 +4366,7 @@ namespace Dornerel.API.Future.Client
         /// <summary>
         /// 簽章增強(SYS_QSignEnhance) - 10026
         /// </summary>
-        private void QSingEnhance()
+        private void QSignEnhance()
         {
             string strMsg = "";
             try
@@ -5876,17 +5876,17 @@ namespace Dornerel.API.Future.Client
             {
                 #region H3 Codes
                 //解析XML文件
-                XmlDocument xmlLogin = new XmlDocument();
-                xmlLogin.XmlResolver = null;
-                xmlLogin.LoadXml(strXML);
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.XmlResolver = null;
+                xmlDoc.LoadXml(strXML);
 
-                strRtnCode = xmlLogin.SelectSingleNode("//respcode").InnerText;
+                strRtnCode = xmlDoc.SelectSingleNode("//respcode").InnerText;
 
                 if (strRtnCode == "000")
                 {
                     try
                     {
-                        XmlNodeList xnTemp = xmlLogin.SelectNodes("//l");
+                        XmlNodeList xnTemp = xmlDoc.SelectNodes("//l");
                         foreach (XmlNode xnText in xnTemp)
                         {
                             strDescription += xnText.InnerText + "\n";
@@ -5901,7 +5901,7 @@ namespace Dornerel.API.Future.Client
                 }
                 else
                 {
-                    strDescription = xmlLogin.SelectSingleNode("//respmsg").InnerText;
+                    strDescription = xmlDoc.SelectSingleNode("//respmsg").InnerText;
                 }
                 #endregion
             }
@@ -6030,9 +6030,9 @@ namespace Dornerel.API.Future.Client
         #region Check Version
         private string CheckVersion(out string result)
         {
-            string m_Message = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
-            Dornerel.SDK.Logging.DornerelLogger.Logger.Info("目前版本: " + m_Message);  
-            string strRtnCode = QVersion("F", new Version(m_Message), out result);
+            string m_Version = System.Diagnostics.FileVersionInfo.GetVersionInfo(System.Reflection.Assembly.GetExecutingAssembly().Location).FileVersion.ToString();
+            Dornerel.SDK.Logging.DornerelLogger.Logger.Info("目前版本: " + m_Version);  
+            string strRtnCode = QVersion("F", new Version(m_Version), out result);
             return strRtnCode;
         }
         #endregion
@@ -6110,10 +6110,10 @@ namespace Dornerel.API.Future.Client
         {
             RijndaelManaged rijndael = new RijndaelManaged();
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-            byte[] strKey = Encoding.Unicode.GetBytes(key);
+            byte[] byKeyText = Encoding.Unicode.GetBytes(key);
 
-            byte[] byKeys = md5.ComputeHash(strKey);
-            byte[] ivec = md5.ComputeHash(strKey);
+            byte[] byKeys = md5.ComputeHash(byKeyText);
+            byte[] ivec = md5.ComputeHash(byKeyText);
 
             return rijndael.CreateEncryptor(byKeys, ivec);
         }
@@ -6127,10 +6127,10 @@ namespace Dornerel.API.Future.Client
         {
             RijndaelManaged rijndael = new RijndaelManaged();
             MD5CryptoServiceProvider md5 = new MD5CryptoServiceProvider();
-            byte[] strKey = Encoding.Unicode.GetBytes(key);
+            byte[] byKeyText = Encoding.Unicode.GetBytes(key);
 
-            byte[] byKeys = md5.ComputeHash(strKey);
-            byte[] ivec = md5.ComputeHash(strKey);
+            byte[] byKeys = md5.ComputeHash(byKeyText);
+            byte[] ivec = md5.ComputeHash(byKeyText);
 
             return rijndael.CreateDecryptor(byKeys, ivec);
         }
