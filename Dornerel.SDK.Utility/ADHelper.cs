@@ -71,25 +71,25 @@ namespace Dornerel.SDK.Utility
         /// </summary>
         public static LoginResult Login(string UserName, string PassWord)
         {
-            DirectoryEntry cUserSearcher = null;
+            DirectoryEntry cUserEntry = null;
             try
             {
 
-                cUserSearcher = GetUser(UserName);
-                if (cUserSearcher != null)
+                cUserEntry = GetUser(UserName);
+                if (cUserEntry != null)
                 {
                     if (IsUserValid(UserName,PassWord))
                     {
-                        _AccountName = Convert.ToString(cUserSearcher.Properties["displayName"].Value);
-                        _AccountDEPART = Convert.ToString(cUserSearcher.Properties["department"].Value);
-                        _AccountCOMPU = Convert.ToString(cUserSearcher.Properties["company"].Value);
+                        _AccountName = Convert.ToString(cUserEntry.Properties["displayName"].Value);
+                        _AccountDEPART = Convert.ToString(cUserEntry.Properties["department"].Value);
+                        _AccountCOMPU = Convert.ToString(cUserEntry.Properties["company"].Value);
                         return LoginResult.LOGIN_OK;
                     }
                     else
                     {
                         // This is read from the entry GetUser opened with the service account, so
                         // it can still be read after the user's own bind has failed.
-                        bool cIsLocked = (bool)cUserSearcher.InvokeGet("IsAccountLocked");
+                        bool cIsLocked = (bool)cUserEntry.InvokeGet("IsAccountLocked");
                         if (cIsLocked) { return LoginResult.LOGIN_USER_ACCOUNT_INACTIVE; }
                         else
                         { return LoginResult.LOGIN_USER_BAD_PASSWORD; }
@@ -103,7 +103,7 @@ namespace Dornerel.SDK.Utility
                 DornerelLogger.Logger.Error("Login 錯誤，錯誤原因:" + ex.ToString());
                 return LoginResult.LOGIN_OTHER_ERROR;
             }
-            finally { if (cUserSearcher != null) cUserSearcher.Dispose(); }
+            finally { if (cUserEntry != null) cUserEntry.Dispose(); }
         }
         /// <summary>
         /// Opening a DirectoryEntry does not contact the server. RefreshCache forces the bind (Mono's

@@ -110,7 +110,7 @@ namespace Dornerel.SDK.Utility
             if (SqlCmd.Trim().Substring(0, 6).ToUpper() != "SELECT")
             {
                 sErrorMessage = "Fail: Query Statement does not start with SELECT!!";
-                DBLogger.Error(sErrorMessage.ToString());
+                DBLogger.Error(sErrorMessage);
             }
             else
             {
@@ -169,7 +169,7 @@ namespace Dornerel.SDK.Utility
             if (SqlCmd.Trim().Substring(0, 6).ToUpper() != "SELECT")
             {
                 sErrorMessage = "Fail: Query Statement does not start with SELECT!!";
-                DBLogger.Error(sErrorMessage.ToString());
+                DBLogger.Error(sErrorMessage);
             }
             else
             {
@@ -227,7 +227,7 @@ namespace Dornerel.SDK.Utility
             if (SqlCmd.Trim().Substring(0, 6).ToUpper() != "SELECT")
             {
                 sErrorMessage = "Fail: Query Statement does not start with SELECT!!";
-                DBLogger.Error(sErrorMessage.ToString());
+                DBLogger.Error(sErrorMessage);
             }
             else
             {
@@ -284,7 +284,7 @@ namespace Dornerel.SDK.Utility
             if (SqlCmd.Trim().Substring(0, 6).ToUpper() != "SELECT")
             {
                 sErrorMessage = "Fail: Query Statement does not start with SELECT!!";
-                DBLogger.Error(sErrorMessage.ToString());
+                DBLogger.Error(sErrorMessage);
             }
             else
             {
@@ -410,7 +410,7 @@ namespace Dornerel.SDK.Utility
             if (SqlCmd.Trim().Substring(0, 6).ToUpper() != "SELECT")
             {
                 sErrorMessage = "'[Fail]: Query Statement does not start with SELECT!!" + SqlCmd;
-                DBLogger.Error(sErrorMessage.ToString());
+                DBLogger.Error(sErrorMessage);
             }
             else
             {
