@@ -60,14 +60,7 @@ namespace Dornerel.SDK.Utility
             string lReqStr = GenReqStr(tType,tToken,tParam);
             string lResult = string.Empty;
 
-            string lRawString = String.Empty;
-            char ch;
-
             byte[] Bytes = new byte[lReqStr.Length];//總共要送出的位元資料
-            int mBufferSize = 1024;
-            int nBytesRead = 0; // bytes 的陣列索引值
-
-            char[] mBuffer = new char[mBufferSize];
 
             // ContentLength must be the UTF-8 byte count, not lReqStr.Length. The two differ for
             // non-ASCII text, since a CJK character takes 3 bytes.
@@ -163,14 +156,7 @@ namespace Dornerel.SDK.Utility
             string lReqStr = GenStr(tType, tToken, tParam);
             string lResult = string.Empty;
 
-            string lRawString = String.Empty; 
-            char ch;
-
             byte[] Bytes = new byte[lReqStr.Length];//總共要送出的位元資料
-            int mBufferSize = 1024;
-            int nBytesRead = 0; // bytes 的陣列索引值
-
-            char[] mBuffer = new char[mBufferSize];
 
             Bytes = System.Text.Encoding.UTF8.GetBytes(lReqStr);
 

@@ -58,14 +58,7 @@ namespace Dornerel.SDK.Utility
 
             string lResult = string.Empty;
 
-            string lRawString = String.Empty;
-            char ch;
-
             byte[] Bytes = new byte[lReqStr.Length];//總共要送出的位元資料
-            int mBufferSize = 1024;
-            int nBytesRead = 0; // bytes 的陣列索引值
-
-            char[] mBuffer = new char[mBufferSize];
 
             // ContentLength has to be the UTF-8 byte count, which exceeds the character count for
             // non-ASCII text.

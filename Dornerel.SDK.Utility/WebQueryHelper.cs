@@ -60,7 +60,7 @@ namespace Dornerel.SDK.Utility
                 // The body is read as UTF-8 unless the response names a charset that
                 // Encoding.GetEncoding knows. An unknown name throws ArgumentException, which is
                 // swallowed so UTF-8 stays.
-                try { if (resp != null && (resp.ContentType ?? "").ToLower().Contains("charset=")) encoding = Encoding.GetEncoding(resp.CharacterSet); } catch (ArgumentException ex) { };
+                try { if (resp != null && (resp.ContentType ?? "").ToLower().Contains("charset=")) encoding = Encoding.GetEncoding(resp.CharacterSet); } catch (ArgumentException) { }
                 sr = new StreamReader(resp.GetResponseStream(), encoding);//開啟串流，讀取回應資料
                 rtn = sr.ReadToEnd();
                 resp.Close();
@@ -128,7 +128,7 @@ namespace Dornerel.SDK.Utility
                 sr.Write(buf, 0, buf.Length);  //將post資料set到http-request
                 resp = (HttpWebResponse)rqst.GetResponse();//取回應
                 Encoding encoding = Encoding.GetEncoding("UTF-8");
-                try { if (resp != null && (resp.ContentType ?? "").ToLower().Contains("charset=")) encoding = Encoding.GetEncoding(resp.CharacterSet); } catch (ArgumentException ex) { };
+                try { if (resp != null && (resp.ContentType ?? "").ToLower().Contains("charset=")) encoding = Encoding.GetEncoding(resp.CharacterSet); } catch (ArgumentException) { }
                 srIn = new StreamReader(resp.GetResponseStream(), encoding);//開啟串流讀取回應內容
                 rtn = srIn.ReadToEnd();//查詢回應資料
                 resp.Close();
