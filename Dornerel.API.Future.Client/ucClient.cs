@@ -5847,7 +5847,7 @@ namespace Dornerel.API.Future.Client
             }
             catch (Exception ex)
             {
-                Dornerel.SDK.Logging.DornerelLogger.Logger.Error(string.Format("F_QQuoteInfo Error"), ex);
+                Dornerel.SDK.Logging.DornerelLogger.Logger.Error("F_QQuoteInfo Error", ex);
             }
             finally
             {
